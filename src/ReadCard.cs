@@ -106,11 +106,16 @@ namespace ReadCardControl
             this.arrys[7] = ExpireStart.ToString().Trim();
             this.arrys[8] = ExpireEnd.ToString().Trim();
             this.arrys[9] = Directory.GetCurrentDirectory() + "\\photo.bmp";
-            // 子线程上更改ui,修改照片框中图片
-            this.SetImage("photo.bmp", this.pictureBox1);
-
-            // 退出接口
-            CloseComm();
+            try
+            {
+                // 子线程上更改ui,修改照片框中图片
+                this.SetImage("photo.bmp", this.pictureBox1);
+            }
+            finally
+            {
+                // 退出接口
+                CloseComm();
+            }
         }
 
         public string Test()
