@@ -15,7 +15,7 @@ namespace ReadCardControl
         //委托更新用户界面
         public delegate void SetImageCallback(string path, PictureBox pb);
         public delegate void SetTextCallback(string text, Label lb);
-        private string[] arrys = null;
+        private string[] fields = null;
 
         private const int INTERFACESAFE_FOR_UNTRUSTED_CALLER = 0x00000001;
         private const int INTERFACESAFE_FOR_UNTRUSTED_DATA = 0x00000002;
@@ -95,17 +95,17 @@ namespace ReadCardControl
             }
             // 读卡成功是响一声
             Beep(2047, 200);
-            this.arrys = new string[10];
-            this.arrys[0] = Code.ToString().Trim();
-            this.arrys[1] = Name.ToString().Trim();
-            this.arrys[2] = Gender.ToString().Trim();
-            this.arrys[3] = Folk.ToString().Trim();
-            this.arrys[4] = BirthDay.ToString().Trim();
-            this.arrys[5] = Address.ToString().Trim();
-            this.arrys[6] = Agency.ToString().Trim();
-            this.arrys[7] = ExpireStart.ToString().Trim();
-            this.arrys[8] = ExpireEnd.ToString().Trim();
-            this.arrys[9] = Directory.GetCurrentDirectory() + "\\photo.bmp";
+            this.fields = new string[10];
+            this.fields[0] = Code.ToString().Trim();
+            this.fields[1] = Name.ToString().Trim();
+            this.fields[2] = Gender.ToString().Trim();
+            this.fields[3] = Folk.ToString().Trim();
+            this.fields[4] = BirthDay.ToString().Trim();
+            this.fields[5] = Address.ToString().Trim();
+            this.fields[6] = Agency.ToString().Trim();
+            this.fields[7] = ExpireStart.ToString().Trim();
+            this.fields[8] = ExpireEnd.ToString().Trim();
+            this.fields[9] = Directory.GetCurrentDirectory() + "\\photo.bmp";
             try
             {
                 // 子线程上更改ui,修改照片框中图片
@@ -121,7 +121,7 @@ namespace ReadCardControl
         public string Test()
         {
             string str1 = "";
-            foreach (string str2 in this.arrys)
+            foreach (string str2 in this.fields)
             {
                 str1 = str1 + str2 + ",";
             }
