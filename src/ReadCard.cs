@@ -120,12 +120,12 @@ namespace ReadCardControl
 
         public string Test()
         {
-            string str1 = "";
-            foreach (string str2 in this.fields)
+            string text = "";
+            foreach (string field in this.fields)
             {
-                str1 = str1 + str2 + ",";
+                text = text + field + ",";
             }
-            return str1.TrimEnd(',');
+            return text.TrimEnd(',');
         }
         #endregion
 
